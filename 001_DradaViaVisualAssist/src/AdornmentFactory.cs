@@ -1006,7 +1006,7 @@ namespace DradaVia.VisualAssist
 
             static ReflectionBinder()
             {
-                Type iToolTipProvider = typeof(Microsoft.VisualStudio.Text.Adornments.IToolTipProvider);
+                Type iToolTipProvider = typeof(Microsoft.VisualStudio.Text.Adornments.IViewElementFactoryService);
                 string namespacePrefix = GetNamespacePrefix(iToolTipProvider);
                 Assembly vsTextAssembly = iToolTipProvider.Assembly;
 
@@ -1152,8 +1152,8 @@ namespace DradaVia.VisualAssist
             private static string GetNamespacePrefix(Type type)
             {
                 // The prefix keeps the trailing dot. For
-                // "Microsoft.VisualStudio.Text.Adornments.IToolTipProvider" minus
-                // "IToolTipProvider", it yields "Microsoft.VisualStudio.Text.Adornments.", so a
+                // "Microsoft.VisualStudio.Text.Adornments.IViewElementFactoryService" minus
+                // "IViewElementFactoryService", it yields "Microsoft.VisualStudio.Text.Adornments.", so a
                 // bare type name can be appended directly.
                 return type.FullName.Substring(0, type.FullName.Length - type.Name.Length);
             }

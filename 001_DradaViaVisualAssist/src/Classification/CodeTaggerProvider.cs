@@ -31,6 +31,9 @@ namespace DradaVia.VisualAssist.Classification
 
         [Import]
         internal IVsEditorAdaptersFactoryService EditorAdaptersFactory;
+
+        [Import]
+        internal DradaVia.VisualAssist.MEF.VaExportProvider ExportProvider;
 #pragma warning restore 0649
         public ITagger<T> CreateTagger<T>(ITextBuffer buffer) where T : ITag
         {

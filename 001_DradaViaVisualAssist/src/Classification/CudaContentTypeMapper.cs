@@ -24,6 +24,9 @@ namespace DradaVia.VisualAssist.Classification
         [Import]
         internal IVsEditorAdaptersFactoryService EditorAdaptersFactory = null; // Set via MEF
 
+        [Import]
+        internal VaExportProvider ExportProvider = null; // Set via MEF; the CUDA mapping finds services through it
+
         /// <summary>
         /// Per-view tracker. It switches the buffer between the C/C++ language service and the one
         /// the buffer was opened with, and re-evaluates whenever settings change.

@@ -308,6 +308,9 @@ namespace DradaVia.VisualAssist.Classification
         [Import]
         internal IVsEditorAdaptersFactoryService EditorAdaptersFactory = null; // Set via MEF
 
+        [Import]
+        internal VaExportProvider ExportProvider = null; // Set via MEF; the shader mapping finds services through it
+
         private static bool? g_VaSettingsAvailable = null; // 'null' if not yet initialized, 'false' if not available, 'true' if available
         private static bool g_ShaderSupportEnabled = false; // will be true if Shader support is enabled by user via preferences
         private static ShaderExtensionList g_ExtensionList = null; // list of user defined extensions

@@ -453,7 +453,7 @@ namespace DradaVia.VisualAssist.Classification
 
 						if (m_IsShaderBuffer
 							&& !preprocessorLine
-							&& ShaderContentTypeMapper.IsKeywordCheckEnabled())
+							&& ShaderContentTypeMapper.IsKeywordCheckEnabled)
 						{
 							string identifier = snapshotSpan.GetText();
 							if (ShaderContentTypeMapper.IsReservedKeyword(identifier))
@@ -482,7 +482,7 @@ namespace DradaVia.VisualAssist.Classification
 							// colour), and a following '(' means a call (method colour). Only the
 							// nearest non-whitespace character on each side is examined.
 							if ((colorAttribute.ColorID == 0 || colorAttribute.ColorID == VAColors.C_Text || colorAttribute.ColorID == VAColors.C_Undefined)
-								&& ShaderContentTypeMapper.IsSemanticCheckEnabled())
+								&& ShaderContentTypeMapper.IsSemanticCheckEnabled)
 							{
 								bool found = false;
 								for (int index = textOffset - 1; index >= 0; index--)
