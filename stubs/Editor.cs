@@ -45,7 +45,7 @@ namespace Stubs
             ContentTypeRegistry = registry;
             FileExtensionRegistry = Fake.Of<IFileExtensionRegistryService>(contentTypes);
             ClassificationTypeRegistry = Fake.Of<IClassificationTypeRegistryService>(this);
-            TagAggregatorFactory = Fake.Of<IBufferTagAggregatorFactoryService>(this);
+            TagAggregatorFactory = new TagAggregators(this);
             DocumentFactory = Fake.Of<ITextDocumentFactoryService>(this);
             EditorAdaptersFactory = Fake.Of<IVsEditorAdaptersFactoryService>(this);
             ServiceProvider = Fake.Of<SVsServiceProvider>(this);
@@ -80,12 +80,23 @@ namespace Stubs
         // IClassificationTypeRegistryService
         public IClassificationType GetClassificationType(string type) => classificationTypes.TryGetValue(type, out IClassificationType t) ? t : null;
 
-        // IBufferTagAggregatorFactoryService
-        public ITagAggregator<T> CreateTagAggregator<T>(ITextBuffer buffer) where T : ITag
+        /// <summary>
+        /// A class of its own: a stand-in made by Fake cannot carry the constraint of a generic method.
+        /// </summary>
+        private sealed class TagAggregators : IBufferTagAggregatorFactoryService
         {
-            if (typeof(T) != typeof(IClassificationTag))
-                throw new NotSupportedException("only classification tags are aggregated here");
-            return (ITagAggregator<T>)Fake.Of<ITagAggregator<IClassificationTag>>(new IdentifierClassifier(this));
+            private readonly VisualStudioEditor editor;
+
+            public TagAggregators(VisualStudioEditor editor) => this.editor = editor;
+
+            public ITagAggregator<T> CreateTagAggregator<T>(ITextBuffer buffer) where T : ITag
+            {
+                if (typeof(T) != typeof(IClassificationTag))
+                    throw new NotSupportedException("only classification tags are aggregated here");
+                return (ITagAggregator<T>)Fake.Of<ITagAggregator<IClassificationTag>>(new IdentifierClassifier(editor));
+            }
+
+            public ITagAggregator<T> CreateTagAggregator<T>(ITextBuffer buffer, TagAggregatorOptions options) where T : ITag => CreateTagAggregator<T>(buffer);
         }
 
         // ITextDocumentFactoryService

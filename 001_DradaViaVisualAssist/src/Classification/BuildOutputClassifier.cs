@@ -144,3 +144,22 @@ namespace DradaVia.VisualAssist.Classification
 #pragma warning restore 67
     }
 }
+
+namespace DradaVia.VisualAssist.Classification
+{
+    /// <summary>
+    /// Gives each build output buffer its BuildOutputClassifier.
+    /// </summary>
+    [Export(typeof(IClassifierProvider))]
+    [ContentType("BuildOutput")]
+    internal sealed class BuildOutputClassifierProvider : IClassifierProvider
+    {
+        [Import]
+        internal IClassificationTypeRegistryService ClassificationRegistry = null;
+
+        public IClassifier GetClassifier(ITextBuffer textBuffer)
+        {
+            return textBuffer.Properties.GetOrCreateSingletonProperty(() => new BuildOutputClassifier(ClassificationRegistry));
+        }
+    }
+}
