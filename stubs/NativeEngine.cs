@@ -88,6 +88,20 @@ namespace Stubs
             VaManagedService.Get().RequestWorkspace(requestId, solutionFile, includeSourceFiles);
         }
 
+        /// <summary>
+        /// Waits for the reply to a workspace request; null when none came in time.
+        /// </summary>
+        public static string WaitForWorkspaceReply(int requestId, int timeoutMilliseconds = 10000)
+        {
+            DateTime until = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+            lock (WorkspaceReplies)
+            {
+                while (!WorkspaceReplies.Any(r => r.RequestId == requestId) && DateTime.UtcNow < until)
+                    System.Threading.Monitor.Wait(WorkspaceReplies, 100);
+                return WorkspaceReplies.LastOrDefault(r => r.RequestId == requestId).Projects;
+            }
+        }
+
         private static string Str(char* text) => text == null ? null : new string(text);
         private static char* Ret(string text) => text == null ? null : (char*)Marshal.StringToCoTaskMemUni(text);
 

@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
+using DradaVia.VisualAssist.SolutionWorkspace;
 
 namespace VaManagedComLib
 {
@@ -46,6 +47,12 @@ namespace VaManagedComLib
         /// Hands the engine the services of a text view.
         /// </summary>
         IVaManagedComTextView GetTextView(IVsTextView vsTextView);
+
+        /// <summary>
+        /// The context handle of a project of the workspace collected for a request; 0 for a
+        /// project that is not listed or a request that is no longer the current one.
+        /// </summary>
+        long GetProjectContextHandle(int requestId, [MarshalAs(UnmanagedType.BStr)] string projectFilePath);
     }
 }
 
@@ -56,10 +63,28 @@ namespace DradaVia.VisualAssist.Interop
     public class VAManagedComInterop : VaManagedComLib.IVaManagedComInterop
     {
         private readonly IVsEditorAdaptersFactoryService editorAdaptersFactory;
+        private readonly WorkspaceLoader workspaceLoader = new WorkspaceLoader();
 
+        /// <summary>
+        /// Also answers the engine's workspace requests for as long as it lives.
+        /// </summary>
         public VAManagedComInterop(IVsEditorAdaptersFactoryService editorAdaptersFactory)
         {
             this.editorAdaptersFactory = editorAdaptersFactory;
+            VaManagedService.Get().WorkspaceRequested += OnWorkspaceRequested;
+        }
+
+        /// <summary>
+        /// Starts collecting the workspace; the reply reaches the engine when it is done.
+        /// </summary>
+        private void OnWorkspaceRequested(object sender, SolutionWorkspaceEventArgs e)
+        {
+            workspaceLoader.StartWorkspaceLoad(null, e.RequestId, e.SolutionFilePath, e.IncludeSourceFiles);
+        }
+
+        public long GetProjectContextHandle(int requestId, string projectFilePath)
+        {
+            return workspaceLoader.GetProjectContextHandle(requestId, projectFilePath);
         }
 
         public VaManagedComLib.IVaManagedComTextView GetTextView(IVsTextView vsTextView)

@@ -157,15 +157,15 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
             if (false == assemblyLoadAttempted)
             {
                 assemblyLoadAttempted = true;
-                if (vaMgr.Settings.IdeVersion > 16)  // this is very crude
+                if (vaMgr.Settings.IdeVersion > 15)  // this is very crude
                 {
-                    // Versions above 16 load VaMef15 and every other version from 15 up loads
-                    // VaMef16, for example 17 loads VaMef15 and 16 loads VaMef16.
-                    workspaceAssembly = AppDomain.CurrentDomain.Load("VaMef15");
+                    // Version 15 loads VaMef15 and every later version loads VaMef16, for example
+                    // 15 loads VaMef15 and 17 loads VaMef16.
+                    workspaceAssembly = AppDomain.CurrentDomain.Load("VaMef16");
                 }
                 else
                 {
-                    workspaceAssembly = AppDomain.CurrentDomain.Load("VaMef16");
+                    workspaceAssembly = AppDomain.CurrentDomain.Load("VaMef15");
                 }
 
                 if (workspaceAssembly != null)
