@@ -1,3 +1,4 @@
+using System.Reflection;
 using DradaVia.VisualAssist.Classification;
 using Microsoft.VisualStudio.Composition;
 using Stubs;
@@ -16,6 +17,7 @@ namespace VaTests
         {
             NativeEngine.ResetSettings();
             NativeEngine.Attach();
+            Assembly.Load("Microsoft.VisualStudio.VC");
             Exports = VisualStudio.Compose(typeof(CodeTaggerProvider).Assembly);
         }
 

@@ -94,3 +94,22 @@ namespace VaTests
         }
     }
 }
+
+namespace VaTests
+{
+    public class CommentLineTests
+    {
+        private readonly IVaTextAdornmentElementFactory factory = Plugin.Exports.GetExportedValue<IVaTextAdornmentElementFactory>();
+
+        [Fact]
+        public void CommentLinesAreCountedOncePerValidLine()
+        {
+            Assert.Equal(0, AdornmentFactory.CountCommentLines(new List<object> { "   " }));
+            Assert.Equal(2, AdornmentFactory.CountCommentLines(new List<object> { "// the first line\n\n// the second line" }));
+
+            object declaration = factory.CreateClassifiedTextElement(new[] { factory.CreateClassifiedTextRun("identifier", "void draw()", null, null, false, false, false, false, true) });
+            object overloads = factory.CreateClassifiedTextElement(new[] { factory.CreateClassifiedTextRun("other", "(+2 overloads)", null, null, false, true, false, false, false) });
+            Assert.Equal(0, AdornmentFactory.CountCommentLines(new List<object> { factory.CreateContainerElement(true, false, new[] { declaration, overloads }) }));
+        }
+    }
+}

@@ -452,11 +452,13 @@ namespace DradaVia.VisualAssist
                             node.MatchesPatterns(labels))
                             continue;
 
+                        // A string or buffer line counts when it is a valid line; any other
+                        // node that passes the filters counts one line.
                         if (node.IsString
                             || node.IsTextBuffer)
                             commentLines += CountLinesForString(node.Text);
-                        // Every node that passes the filters adds at least one line.
-                        commentLines++;
+                        else
+                            commentLines++;
                     }
                 }
 

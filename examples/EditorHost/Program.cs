@@ -9,6 +9,7 @@ using Microsoft.VisualStudio.Text;
 using Stubs;
 
 NativeEngine.Attach();
+Assembly.Load("Microsoft.VisualStudio.VC");
 ExportProvider exports = VisualStudio.Compose(Assembly.Load("VaMef"));
 foreach (string path in args)
 {

@@ -25,4 +25,20 @@ namespace DradaVia.VisualAssist.Classification
 			IsBold = true;
 		}
 	}
+
+	/// <summary>
+	/// The italic for stable symbols, set like bold: only IsItalic, so the font stays the editor's.
+	/// </summary>
+	[Order(After = Priority.High)]
+	[Export(typeof(EditorFormatDefinition))]
+	[ClassificationType(ClassificationTypeNames = "vax_type_italic")]
+	[Name("vax_format_italic")]
+	[UserVisible(false)]
+	internal sealed class ItalicFormat : ClassificationFormatDefinition
+	{
+		internal ItalicFormat()
+		{
+			IsItalic = true;
+		}
+	}
 }

@@ -310,11 +310,10 @@ namespace DradaVia.VisualAssist.Classification
         internal static ClassificationTypeDefinition VarTooltip11LType;
 
         /// <summary>
-        /// This name joins macro and enum ("macro_enum"), unlike the "_11d" set, which uses
-        /// "macro"; lookups must use this exact string.
+        /// Macro entry of the "_11l" set, the type that VaMacroFormat styles.
         /// </summary>
         [Export(typeof(ClassificationTypeDefinition))]
-        [Name("vax_type_macro_enum_tt_11l")]
+        [Name("vax_type_macro_tt_11l")]
         //// This classification is used for macro definitions.
         internal static ClassificationTypeDefinition MacroEnumTooltip11LType;
 

@@ -183,16 +183,26 @@ namespace DradaVia.VisualAssist.Classification
 	// CASCADIA MONO ----
 
 	[Export(typeof(EditorFormatDefinition))]
+	[ClassificationType(ClassificationTypeNames = "vax_type_italic_cascadia_mono")]
+	[Name("vax_format_italic_cascadia_mono")]
+	[UserVisible(false)]
+	[Order(After = Priority.High)]
+	internal sealed class ItalicCascadiaMonoFormat : ClassificationFormatDefinition
+	{
+		internal ItalicCascadiaMonoFormat()
+		{
+			IsItalic = true;
+			FontTypeface = new Typeface("Cascadia Mono Oblique");
+		}
+	}
+
+	[Export(typeof(EditorFormatDefinition))]
 	[ClassificationType(ClassificationTypeNames = "vax_type_italic_cascadia_mono_extralight")]
 	[Name("vax_format_italic_cascadia_mono_extralight")]
 	[UserVisible(false)]
 	[Order(After = Priority.High)]
 	internal sealed class ItalicCascadiaMonoExtraLightFormat : ClassificationFormatDefinition
 	{
-		/// <summary>
-		/// This Mono set starts at ExtraLight, so only the weights listed here have an italic
-		/// classification.
-		/// </summary>
 		internal ItalicCascadiaMonoExtraLightFormat()
 		{
 			IsItalic = true;
