@@ -14,7 +14,6 @@ namespace DradaVia.VisualAssist
     /// </summary>
     [Export(typeof(IQuickInfoSourceProvider))]
     [Name("VaQuickInfoProvider")]
-    [Order(Before = "Default Quick Info Presenter")]
     [ContentType("code")]
     internal sealed class VaQuickInfoProvider : IQuickInfoSourceProvider
     {
