@@ -41,8 +41,7 @@ namespace Stubs
             [ImportMany] IEnumerable<Lazy<ClassificationTypeDefinition, IDictionary<string, object>>> definitions)
         {
             this.exportProvider = exportProvider;
-            IContentTypeRegistryService registry = Fake.Of<IContentTypeRegistryService>(contentTypes);
-            ContentTypeRegistry = registry;
+            ContentTypeRegistry = Fake.Of<IContentTypeRegistryService>(contentTypes);
             FileExtensionRegistry = Fake.Of<IFileExtensionRegistryService>(contentTypes);
             ClassificationTypeRegistry = Fake.Of<IClassificationTypeRegistryService>(this);
             TagAggregatorFactory = new TagAggregators(this);
@@ -119,7 +118,6 @@ namespace Stubs
         {
             public ClassificationType(string name) => Classification = name;
             public string Classification { get; }
-            public IEnumerable<IClassificationType> BaseTypes => Enumerable.Empty<IClassificationType>();
             public bool IsOfType(string type) => string.Equals(type, Classification, StringComparison.OrdinalIgnoreCase);
         }
 

@@ -19,8 +19,6 @@ namespace Stubs
         }
 
         public string TypeName { get; }
-        public string DisplayName => TypeName;
-        public IEnumerable<IContentType> BaseTypes => baseTypes;
 
         public bool IsOfType(string type) =>
             string.Equals(type, TypeName, StringComparison.OrdinalIgnoreCase) || baseTypes.Any(b => b.IsOfType(type));
@@ -87,7 +85,6 @@ namespace Stubs
         public ITextSnapshot CurrentSnapshot { get; }
         public PropertyCollection Properties { get; } = new PropertyCollection();
         public event EventHandler<ContentTypeChangedEventArgs> ContentTypeChanged;
-        public event EventHandler<TextContentChangedEventArgs> Changed;
 
         public void ChangeContentType(IContentType newContentType, object editTag)
         {
@@ -137,7 +134,7 @@ namespace Stubs
         public int GetLineNumberFromPosition(int position) => lines.FindLastIndex(l => l.Start.Position <= position);
         public ITextSnapshotLine GetLineFromPosition(int position) => lines[GetLineNumberFromPosition(position)];
 
-        public ITrackingSpan CreateTrackingSpan(Span span, SpanTrackingMode trackingMode) => Fake.Of<ITrackingSpan>(new TrackingSpan(TextBuffer, span, trackingMode));
+        public ITrackingSpan CreateTrackingSpan(Span span, SpanTrackingMode trackingMode) => Fake.Of<ITrackingSpan>(new TrackingSpan(span));
         public ITrackingSpan CreateTrackingSpan(int start, int length, SpanTrackingMode trackingMode) => CreateTrackingSpan(new Span(start, length), trackingMode);
 
         private sealed class TextSnapshotLine
@@ -177,17 +174,8 @@ namespace Stubs
     {
         private readonly Span span;
 
-        public TrackingSpan(ITextBuffer buffer, Span span, SpanTrackingMode mode)
-        {
-            TextBuffer = buffer;
-            this.span = span;
-            TrackingMode = mode;
-        }
+        public TrackingSpan(Span span) => this.span = span;
 
-        public ITextBuffer TextBuffer { get; }
-        public SpanTrackingMode TrackingMode { get; }
         public SnapshotSpan GetSpan(ITextSnapshot snapshot) => new SnapshotSpan(snapshot, span);
-        public Span GetSpan(ITextVersion version) => span;
-        public string GetText(ITextSnapshot snapshot) => GetSpan(snapshot).GetText();
     }
 }
