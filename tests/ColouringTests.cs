@@ -93,6 +93,7 @@ namespace VaTests
         public sealed class Session
         {
             public event EventHandler Dismissed;
+            public PropertyCollection Properties { get; } = new PropertyCollection();
             public void Dismiss() => Dismissed?.Invoke(Fake.Of<ISignatureHelpSession>(this), EventArgs.Empty);
         }
 
@@ -103,7 +104,11 @@ namespace VaTests
             var session = new Session();
             NativeEngine.ParamInfoReports.Clear();
             foreach (var provider in Plugin.Exports.GetExportedValues<ISignatureHelpSourceProvider>())
-                provider.TryCreateSignatureHelpSource(buffer).AugmentSignatureHelpSession(Fake.Of<ISignatureHelpSession>(session), new List<ISignature>());
+            {
+                ISignatureHelpSource source = provider.TryCreateSignatureHelpSource(buffer);
+                source.AugmentSignatureHelpSession(Fake.Of<ISignatureHelpSession>(session), new List<ISignature>());
+                source.AugmentSignatureHelpSession(Fake.Of<ISignatureHelpSession>(session), new List<ISignature>());
+            }
             session.Dismiss();
             session.Dismiss();
             Assert.Equal(new[] { true, false }, NativeEngine.ParamInfoReports);

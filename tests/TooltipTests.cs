@@ -29,6 +29,7 @@ namespace VaTests
             Assert.Equal(new[] { "int ", "count", Environment.NewLine, "docs", Environment.NewLine, Environment.NewLine, "the count" },
                 AdornmentFactory.EnumerateText(tooltip).ToArray());
             Assert.Equal("int count" + Environment.NewLine + "docs", AdornmentFactory.GetText(new List<object> { declaration, Environment.NewLine, link }));
+            Assert.Equal(new[] { "int ", "count" }, AdornmentFactory.EnumerateDescendants(declaration, AdornmentFactory.NodeKind.ClassifiedRun).Select(n => n.Text));
         }
     }
 
@@ -110,6 +111,9 @@ namespace VaTests
             object declaration = factory.CreateClassifiedTextElement(new[] { factory.CreateClassifiedTextRun("identifier", "void draw()", null, null, false, false, false, false, true) });
             object overloads = factory.CreateClassifiedTextElement(new[] { factory.CreateClassifiedTextRun("other", "(+2 overloads)", null, null, false, true, false, false, false) });
             Assert.Equal(0, AdornmentFactory.CountCommentLines(new List<object> { factory.CreateContainerElement(true, false, new[] { declaration, overloads }) }));
+            object declarationRun = factory.CreateClassifiedTextRun("identifier", "void draw()", null, null, false, false, false, false, true);
+            object commentRun = factory.CreateClassifiedTextRun("text", "Draws the shape.", null, null, false, false, false, false, false);
+            Assert.Equal(1, AdornmentFactory.CountCommentLines(new List<object> { factory.CreateContainerElement(true, false, new[] { declarationRun, commentRun }) }));
         }
     }
 }

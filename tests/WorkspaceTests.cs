@@ -9,7 +9,7 @@ namespace VaTests
     public class WorkspaceTests
     {
         private static readonly VAManagedComInterop ComInterop;
-        private static readonly string Folder = Path.Combine(Path.GetTempPath(), "va-workspace-" + Guid.NewGuid().ToString("N"));
+        private static readonly string Folder = Path.Combine(Path.GetTempPath(), "va;workspace-" + Guid.NewGuid().ToString("N"));
         private static readonly string Solution = Path.Combine(Folder, "Shapes.sln");
         private static readonly string Native = Path.Combine(Folder, "Native", "Native.vcxproj");
         private static readonly string Managed = Path.Combine(Folder, "Managed", "Managed.csproj");
@@ -46,9 +46,11 @@ namespace VaTests
         [Fact]
         public void TheEngineGetsTheSolutionsProjectsAndSources()
         {
-            Assert.Equal($";PROJ:{Native};SRC:{Path.Combine(Folder, "Native", "shapes.cpp")};SRC:{Path.Combine(Folder, "Native", "shapes.h")}" +
-                $";PROJ:{Managed};SRC:{Path.Combine(Folder, "Managed", "Program.cs")}", Request(Solution, true).Reply);
-            Assert.Equal($";PROJ:{Native};PROJ:{Managed}", Request(Solution, false).Reply);
+            // The folder's ';' is sent as ":::", so that it does not split a record.
+            string Wire(params string[] path) => Path.Combine(path).Replace(";", ":::");
+            Assert.Equal($";PROJ:{Wire(Native)};SRC:{Wire(Folder, "Native", "shapes.cpp")};SRC:{Wire(Folder, "Native", "shapes.h")}" +
+                $";PROJ:{Wire(Managed)};SRC:{Wire(Folder, "Managed", "Program.cs")}", Request(Solution, true).Reply);
+            Assert.Equal($";PROJ:{Wire(Native)};PROJ:{Wire(Managed)}", Request(Solution, false).Reply);
             Assert.Equal("-", Request(Path.Combine(Folder, "Missing.sln"), true).Reply);
         }
 

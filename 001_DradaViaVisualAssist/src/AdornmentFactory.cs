@@ -295,7 +295,7 @@ namespace DradaVia.VisualAssist
 
         internal static bool IsThematicBreak(object view)
         {
-            return view != null && ReflectionBinder.GetKindType(NodeKind.ThematicBreak).IsAssignableFrom(view.GetType());
+            return view != null && IsKindAssignable(NodeKind.ThematicBreak, view.GetType());
         }
 
         internal static bool TryGetImage(object view, out ImageElementWrapper image)
@@ -393,7 +393,7 @@ namespace DradaVia.VisualAssist
             try
             {
                 // strings that a comment would not have
-                string doNotStartWith = ResourceKeys("QuickInfo_MacroExpandsTo").First();
+                string doNotStartWith = ResourceKeys("QuickInfo_MacroExpandsTo").FirstOrDefault();
                 List<string> exactMatches = new List<string>(ResourceKeys(
                     "QuickInfo_DocumentationSearch",
                     "QuickInfo_OnlineSearch"));
@@ -406,7 +406,7 @@ namespace DradaVia.VisualAssist
                     if (string.IsNullOrWhiteSpace(text))
                         return false;
 
-                    if (text.StartsWith(doNotStartWith))
+                    if (doNotStartWith != null && text.StartsWith(doNotStartWith))
                         return false;
 
                     foreach (var exactMatch in exactMatches)
@@ -448,7 +448,7 @@ namespace DradaVia.VisualAssist
                             node.IsHyperlink ||
                             node.IsImageElement ||
                             node.IsThematicBreakElement ||
-                            node.HasBoldLabel(doNotStartWith) ||
+                            (doNotStartWith != null && node.HasBoldLabel(doNotStartWith)) ||
                             node.MatchesPatterns(labels))
                             continue;
 
@@ -562,7 +562,7 @@ namespace DradaVia.VisualAssist
                     foreach (object child in container.Elements)
                     {
                         if (TryGetClassifiedRun(child, out ClassifiedTextRunWrapper childRun))
-                            yield return new ElementNode(root, obj, childRun.Style.ToString(), childRun.Text, childRun.ClassificationTypeName, childRun.NavigationAction != null);
+                            yield return new ElementNode(root, child, childRun.Style.ToString(), childRun.Text, childRun.ClassificationTypeName, childRun.NavigationAction != null);
                         else
                             yield return new ElementNode(root, () => GetText(child, useAdornments, readTextProperty), child);
                     }
@@ -767,7 +767,7 @@ namespace DradaVia.VisualAssist
                     }
                     else
                     {
-                        ElementNode node = new ElementNode(parent, item);
+                        ElementNode node = new ElementNode(self ?? parent, item);
                         if (node.HasKind(kind))
                             yield return node;
                     }
@@ -780,7 +780,7 @@ namespace DradaVia.VisualAssist
                     if (run is null)
                         continue;
 
-                    ElementNode runNode = new ElementNode(self, run, run.Style.ToString(), run.Text, run.ClassificationTypeName, run.NavigationAction != null);
+                    ElementNode runNode = new ElementNode(self, run.ReflectedObject, run.Style.ToString(), run.Text, run.ClassificationTypeName, run.NavigationAction != null);
                     if (runNode.HasKind(kind))
                         yield return runNode;
                 }
@@ -1092,7 +1092,7 @@ namespace DradaVia.VisualAssist
                     return Activator.CreateInstance(thematicBreakElementType);
                 // When the break type is missing, an element holding a single newline of plain
                 // text stands in for it.
-                return ClassifiedTextElementWrapper.FromText(Environment.NewLine);
+                return ClassifiedTextElementWrapper.FromText(Environment.NewLine).Target;
             }
 
             internal static object CreateContainerElement2(ContainerStyle style, IEnumerable<object> elements)

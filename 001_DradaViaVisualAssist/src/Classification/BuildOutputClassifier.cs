@@ -120,9 +120,10 @@ namespace DradaVia.VisualAssist.Classification
                 catch (Exception)
                 {
                 }
+
+                _backgroundColourCacheTickCount = Environment.TickCount;
             }
 
-            _backgroundColourCacheTickCount = Environment.TickCount;
             if (background != null && IsBackgroundDark((uint)background))
                 return _BuildOutputAltClassificationType;
 

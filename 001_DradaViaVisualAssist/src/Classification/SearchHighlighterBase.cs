@@ -275,10 +275,9 @@ namespace DradaVia.VisualAssist.Classification
                     RemoveTagSpans(t =>
                     {
                         SnapshotSpan tagSpan = t.Span.GetSpan(_findNextWhat);
-                        // A tag is removed when the edit starts inside it; edits that start before
-                        // a tag are not matched here.
-                        return changedRegion.Start >= tagSpan.Start.Position
-                            && changedRegion.Start < tagSpan.End.Position
+                        // A tag is removed when the edit overlaps it, including an edit that
+                        // starts before the tag and reaches into it.
+                        return changedRegion.Start < tagSpan.End.Position
                             && changedRegion.End > tagSpan.Start.Position;
                     });
 

@@ -284,11 +284,9 @@ namespace DradaVia.VisualAssist.Interop
       {
 	if (textView != null && textView.TextBuffer != null && textView.TextBuffer.CurrentSnapshot != null)
 	{
-	  // A line equal to LineCount is still past the last index and makes GetLineFromLineNumber
-	  // throw; the empty catch then turns that into the return value 0.
-	  if (line > textView.TextSnapshot.LineCount)
+	  if (line >= textView.TextSnapshot.LineCount)
 	  {
-	    line = textView.TextSnapshot.LineCount;  // Bound the line number to be set
+	    line = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
 	  }
 
 	  ITextSnapshotLine spanLine = textView.TextBuffer.CurrentSnapshot.GetLineFromLineNumber(line);
@@ -314,9 +312,9 @@ namespace DradaVia.VisualAssist.Interop
       {
 	if (textView != null && textView.TextBuffer != null && textView.TextBuffer.CurrentSnapshot != null)
 	{
-	  if (line > textView.TextSnapshot.LineCount)
+	  if (line >= textView.TextSnapshot.LineCount)
 	  {
-	    line = textView.TextSnapshot.LineCount;  // Bound the line number to be set
+	    line = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
 	  }
 
 	  ITextSnapshotLine spanLine = textView.TextBuffer.CurrentSnapshot.GetLineFromLineNumber(line);
@@ -348,9 +346,8 @@ namespace DradaVia.VisualAssist.Interop
 	  }
 	  else if (pos >= textView.TextSnapshot.Length)
 	  {
-	    // A position at or past the end returns LineCount, which is one past the last 0-based line
-	    // number.
-	    return textView.TextSnapshot.LineCount;
+	    // A position at or past the end returns the last 0-based line number.
+	    return textView.TextSnapshot.LineCount - 1;
 	  }
 
 	  SnapshotPoint point = new SnapshotPoint(textView.TextSnapshot, pos);
@@ -375,14 +372,14 @@ namespace DradaVia.VisualAssist.Interop
       {
 	if (textView != null && !textView.InLayout && textView.TextSnapshot != null)
 	{
-	  if (first > textView.TextSnapshot.LineCount)
+	  if (first >= textView.TextSnapshot.LineCount)
 	  {
-	    first = textView.TextSnapshot.LineCount;  // Bound the line number to be set
+	    first = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
 	  }
 
-	  if (last > textView.TextSnapshot.LineCount)
+	  if (last >= textView.TextSnapshot.LineCount)
 	  {
-	    last = textView.TextSnapshot.LineCount;  // Bound the line number to be set
+	    last = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
 	  }
 
 	  ITextSnapshotLine firstLine = textView.TextSnapshot.GetLineFromLineNumber(first);
@@ -432,14 +429,14 @@ namespace DradaVia.VisualAssist.Interop
 	if (textView != null && !textView.InLayout)
 	{
 	  Func<int, Func<bool>, bool> func = new Func<int, Func<bool>, bool>(this.WaitUntil);
-	  if (first > textView.TextSnapshot.LineCount)
+	  if (first >= textView.TextSnapshot.LineCount)
 	  {
-	    first = textView.TextSnapshot.LineCount;  // Bound the line number to be set
+	    first = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
 	  }
 
-	  if (last > textView.TextSnapshot.LineCount)
+	  if (last >= textView.TextSnapshot.LineCount)
 	  {
-	    last = textView.TextSnapshot.LineCount;  // Bound the line number to be set
+	    last = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
 	  }
 
 	  bool done = false;

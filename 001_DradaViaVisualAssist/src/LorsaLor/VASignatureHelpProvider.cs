@@ -64,6 +64,11 @@ namespace DradaVia.VisualAssist.LorsaLor
             {
                 if (start)
                 {
+                    // A recalculated session is augmented again; only its first augmentation hooks
+                    // it and reports it open.
+                    if (session.Properties.ContainsProperty(typeof(VASignatureHelpSource)))
+                        return;
+                    session.Properties.AddProperty(typeof(VASignatureHelpSource), this);
                     session.Dismissed += OnSessionDismissed;
                 }
                 else

@@ -70,9 +70,10 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
                 {
                     // Package the information for the insertion complete
                     string str = "";
-                    // A failed collection is reported to the native side as the single string "-",
-                    // while a successful one with no projects is reported as an empty string.
-                    if (task.Result._failed)
+                    // A failed, faulted or cancelled collection is reported to the native side as
+                    // the single string "-", while a successful one with no projects is reported as
+                    // an empty string.
+                    if (task.Status != TaskStatus.RanToCompletion || task.Result._failed)
                     {
                         str = "-";
                     }
@@ -84,9 +85,8 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
                             foreach (ProjectSource proj in task.Result._projectSource)
                             {
                                 // Semicolons separate records in the reply string, so any ";"
-                                // inside a project path is sent as ":::" to keep the record
-                                // boundaries intact. Source file paths are appended without this
-                                // substitution.
+                                // inside a project or source file path is sent as ":::" to keep
+                                // the record boundaries intact.
                                 string projectPath = proj._projectFilePath.Replace(";", ":::");
                                 str += ";PROJ:" + projectPath;
 
@@ -94,7 +94,7 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
                                 {
                                     foreach (string srcs in proj._sourceFilePaths)
                                     {
-                                        str += ";SRC:" + srcs;
+                                        str += ";SRC:" + srcs.Replace(";", ":::");
                                     }
                                 }
                             }
@@ -116,7 +116,7 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
                     {
                         // The request id is passed back so the native side can match this reply to
                         // the request that started it.
-                        VaManagedService.Get().AyncWorkspaceCollectionComplete(requestId, task.Result._workspaceFileOrPath, str);
+                        VaManagedService.Get().AyncWorkspaceCollectionComplete(requestId, task.Status == TaskStatus.RanToCompletion ? task.Result._workspaceFileOrPath : workspacePath, str);
                     }
                 }, TaskScheduler.Default );
 
