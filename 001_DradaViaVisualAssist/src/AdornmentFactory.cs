@@ -35,9 +35,8 @@ namespace DradaVia.VisualAssist
         /// </summary>
         internal static object Unwrap<T>(T value)
         {
-            // The value is boxed to object first because the unconstrained T cannot be used with
-            // "as" directly. A non-wrapper value is returned unchanged.
-            ObjectWrapper wrapper = (object)value as ObjectWrapper;
+            // A non-wrapper value is returned unchanged.
+            ObjectWrapper wrapper = value as ObjectWrapper;
             if (wrapper != null)
                 return wrapper.Target;
             return value;
@@ -112,7 +111,7 @@ namespace DradaVia.VisualAssist
                 classifiedTextRuns.Add(new ClassifiedTextRunWrapper(run));
             }
 
-            return Unwrap(new ClassifiedTextElementWrapper((IEnumerable<ClassifiedTextRunWrapper>)classifiedTextRuns));
+            return Unwrap(new ClassifiedTextElementWrapper(classifiedTextRuns));
         }
 
         /// <summary>
@@ -209,7 +208,7 @@ namespace DradaVia.VisualAssist
         /// <summary>
         /// Creates an ImageElement.
         /// </summary>
-        internal static object CreateImageElement2(ImageIdentifier imageId)
+        internal static object CreateImageElement(ImageIdentifier imageId)
         {
             return Unwrap(new ImageElementWrapper(imageId));
         }
@@ -231,14 +230,14 @@ namespace DradaVia.VisualAssist
         /// </summary>
         internal static bool TryCreateViewElement<T>(ITextView textView, object model, out T view) where T : class
         {
-            view = CreateViewElement2<T>(textView, model);
+            view = CreateViewElement<T>(textView, model);
             return view != null;
         }
 
         /// <summary>
         /// Creates a WPF control within <paramref name="textView"/> for displaying <paramref name="model"/> in a tooltip.
         /// </summary>
-        internal static T CreateViewElement2<T>(ITextView textView, object model) where T : class
+        internal static T CreateViewElement<T>(ITextView textView, object model) where T : class
         {
             try
             {
@@ -553,7 +552,7 @@ namespace DradaVia.VisualAssist
                 {
                     // A non-stacked container becomes a single node whose text joins all of its
                     // children. A stacked container becomes one node per child.
-                    if (!container.Style2.HasFlag(ContainerStyle.Stacked))
+                    if (!container.Style.HasFlag(ContainerStyle.Stacked))
                     {
                         yield return new ElementNode(root, () => GetText(container.Target, useAdornments, readTextProperty), obj);
                         yield break;
@@ -665,7 +664,7 @@ namespace DradaVia.VisualAssist
                             // before the first or after the last. Three elements give two
                             // newlines, while non-stacked elements are joined with nothing between
                             // them.
-                            bool stacked = container.Style2.HasFlag(ContainerStyle.Stacked);
+                            bool stacked = container.Style.HasFlag(ContainerStyle.Stacked);
                             bool isFirst = true;
                             foreach (var element in container.Elements)
                             {
@@ -840,11 +839,11 @@ namespace DradaVia.VisualAssist
                 Target = reflectedObj;
             }
 
-            public ClassifiedTextElementWrapper(IEnumerable<ClassifiedTextRunWrapper> runs) : this(ReflectionBinder.CreateClassifiedTextElement2(runs))
+            public ClassifiedTextElementWrapper(IEnumerable<ClassifiedTextRunWrapper> runs) : this(ReflectionBinder.CreateClassifiedTextElement(runs))
             {
             }
 
-            public ClassifiedTextElementWrapper(params ClassifiedTextRunWrapper[] runs) : this(ReflectionBinder.CreateClassifiedTextElement2(runs))
+            public ClassifiedTextElementWrapper(params ClassifiedTextRunWrapper[] runs) : this(ReflectionBinder.CreateClassifiedTextElement(runs))
             {
             }
 
@@ -944,11 +943,11 @@ namespace DradaVia.VisualAssist
                 elementsLazy = new System.Lazy<ElementsDelegate>(() => Delegate.CreateDelegate(typeof(ElementsDelegate), obj, ReflectionBinder.getElementsMethod) as ElementsDelegate);
             }
 
-            public ContainerElementWrapper(ContainerStyle style, IEnumerable<object> elements) : this(ReflectionBinder.CreateContainerElement2(style, elements))
+            public ContainerElementWrapper(ContainerStyle style, IEnumerable<object> elements) : this(ReflectionBinder.CreateContainerElement(style, elements))
             {
             }
 
-            public ContainerElementWrapper(ContainerStyle style, params object[] elements) : this(ReflectionBinder.CreateContainerElement2(style, elements))
+            public ContainerElementWrapper(ContainerStyle style, params object[] elements) : this(ReflectionBinder.CreateContainerElement(style, elements))
             {
             }
             #endregion
@@ -957,7 +956,7 @@ namespace DradaVia.VisualAssist
 
             public IEnumerable<object> Elements => elementsLazy.Value();
 
-            public ContainerStyle Style2 => ReflectionBinder.ReadContainerStyle(Target);
+            public ContainerStyle Style => ReflectionBinder.ReadContainerStyle(Target);
 
             private delegate IEnumerable<object> ElementsDelegate();
         }
@@ -972,7 +971,7 @@ namespace DradaVia.VisualAssist
                 Target = reflectedObj;
             }
 
-            public ThematicBreakElementWrapper() : this(ReflectionBinder.CreateThematicBreakElement2()) { }
+            public ThematicBreakElementWrapper() : this(ReflectionBinder.CreateThematicBreakElement()) { }
 
             public object Target { get; private set; }
         }
@@ -1008,9 +1007,9 @@ namespace DradaVia.VisualAssist
 
             static ReflectionBinder()
             {
-                Type iToolTipProvider = typeof(Microsoft.VisualStudio.Text.Adornments.IViewElementFactoryService);
-                string namespacePrefix = GetNamespacePrefix(iToolTipProvider);
-                Assembly vsTextAssembly = iToolTipProvider.Assembly;
+                Type factoryServiceType = typeof(Microsoft.VisualStudio.Text.Adornments.IViewElementFactoryService);
+                string namespacePrefix = GetNamespacePrefix(factoryServiceType);
+                Assembly vsTextAssembly = factoryServiceType.Assembly;
 
                 // IViewElementFactoryService.CreateViewElement<TView>(ITextView textView, object model)
                 viewElementFactoryType = vsTextAssembly.GetType(namespacePrefix + "IViewElementFactoryService");
@@ -1086,7 +1085,7 @@ namespace DradaVia.VisualAssist
                 return default(T);
             }
 
-            internal static object CreateThematicBreakElement2()
+            internal static object CreateThematicBreakElement()
             {
                 if (thematicBreakElementType != null)
                     return Activator.CreateInstance(thematicBreakElementType);
@@ -1095,7 +1094,7 @@ namespace DradaVia.VisualAssist
                 return ClassifiedTextElementWrapper.FromText(Environment.NewLine).Target;
             }
 
-            internal static object CreateContainerElement2(ContainerStyle style, IEnumerable<object> elements)
+            internal static object CreateContainerElement(ContainerStyle style, IEnumerable<object> elements)
             {
                 // The local container style is converted by numeric value into the editor's enum,
                 // so the ContainerStyle values must match the editor's.
@@ -1115,7 +1114,7 @@ namespace DradaVia.VisualAssist
                 return Activator.CreateInstance(imageElementType, new object[] { imageId });
             }
 
-            internal static object CreateClassifiedTextElement2(IEnumerable<ClassifiedTextRunWrapper> runs)
+            internal static object CreateClassifiedTextElement(IEnumerable<ClassifiedTextRunWrapper> runs)
             {
                 // Null runs, or a missing adornment API, produce null instead of an element.
                 if (!IsAvailable || runs == null)
@@ -1481,7 +1480,7 @@ namespace DradaVia.VisualAssist
                 if (IsBoldLabel(this, label))
                     return true;
 
-                if (TryGetContainer(out ContainerElementWrapper container) && container.Style2 == ContainerStyle.None)
+                if (TryGetContainer(out ContainerElementWrapper container) && container.Style == ContainerStyle.None)
                 {
                     foreach (object sub in container.Elements)
                     {
@@ -1555,7 +1554,7 @@ namespace DradaVia.VisualAssist
                 if (TryGetClassifiedText(out ClassifiedTextElementWrapper tElement))
                     return TryGetSingle(tElement.Runs, out ClassifiedTextRunWrapper run1) && MatchesPattern(run1, patterns);
 
-                if (TryGetContainer(out ContainerElementWrapper container) && container.Style2 == ContainerStyle.None)
+                if (TryGetContainer(out ContainerElementWrapper container) && container.Style == ContainerStyle.None)
                 {
                     // Only a plain container with exactly one element is tested, by testing that
                     // element.
@@ -1586,7 +1585,7 @@ namespace DradaVia.VisualAssist
                                 return true;
                     }
                     else if (TryGetContainer(out ContainerElementWrapper container) &&
-                       container.Style2 == ContainerStyle.None)
+                       container.Style == ContainerStyle.None)
                     {
                         // Only plain containers are searched. Any declaration run among their
                         // elements marks the whole node as a declaration.
@@ -1617,7 +1616,7 @@ namespace DradaVia.VisualAssist
                         return TryGetSingle(tElement.Runs, out ClassifiedTextRunWrapper run1) && IsNavigable(run1);
 
                     if (TryGetContainer(out ContainerElementWrapper container) &&
-                        container.Style2 == ContainerStyle.None)
+                        container.Style == ContainerStyle.None)
                     {
                         // A plain container counts as a link only when it holds exactly one
                         // element, and that element is a link.
@@ -1766,12 +1765,12 @@ namespace DradaVia.VisualAssist
 
             public TView CreateViewElement<TView>(Microsoft.VisualStudio.Text.Editor.ITextView textView, object model) where TView : class
             {
-                return AdornmentFactory.CreateViewElement2<TView>(textView, model);
+                return AdornmentFactory.CreateViewElement<TView>(textView, model);
             }
 
             public object CreateImageElement(Guid guid, int id)
             {
-                return AdornmentFactory.CreateImageElement2(new ImageIdentifier(guid, id));
+                return AdornmentFactory.CreateImageElement(new ImageIdentifier(guid, id));
             }
         }
         #endregion

@@ -20,7 +20,7 @@ namespace DradaVia.VisualAssist
     internal sealed class TextViewAdornmentHost
     {
         [Import]
-        internal IVaTextAdornmentElementFactory _unused_placeholder = null;
+        internal IVaTextAdornmentElementFactory _elementFactory = null;
         [Import]
         internal IVaDpiHelper _dpiHelper = null;
 
@@ -43,9 +43,9 @@ namespace DradaVia.VisualAssist
             {
                 // All four must be present; a missing import or argument yields false rather than
                 // an exception.
-                if (_unused_placeholder != null && _dpiHelper != null && textView != null && tooltip != null)
+                if (_elementFactory != null && _dpiHelper != null && textView != null && tooltip != null)
                 {
-                    uiElement = _unused_placeholder.CreateViewElement<UIElement>(textView, tooltip);
+                    uiElement = _elementFactory.CreateViewElement<UIElement>(textView, tooltip);
 
                     // Check if we created a WPF view element.
                     if (uiElement is IWpfTextView view)
@@ -167,7 +167,7 @@ namespace DradaVia.VisualAssist
             // Marks the host's own quick info as open; OnSessionDismissed clears it again.
             wrapper.HasVSNetQuickInfo(true);
 
-            ((IIntellisenseSession)__session).Dismissed += OnSessionDismissed;
+            __session.Dismissed += OnSessionDismissed;
 
             BulkObservableCollection<object> quickInfoContent = __session.QuickInfoContent;
             ap = __session.ApplicableToSpan;
@@ -180,7 +180,7 @@ namespace DradaVia.VisualAssist
 
             // If the current position is on a different snapshot, The trigger position will be null. We 
             // cannot show accurate quick info.
-            SnapshotPoint? triggerPoint = ((IIntellisenseSession)__session).GetTriggerPoint(_sourceBuffer.CurrentSnapshot);
+            SnapshotPoint? triggerPoint = __session.GetTriggerPoint(_sourceBuffer.CurrentSnapshot);
 
             if (!triggerPoint.HasValue)
                 return ap;
@@ -267,8 +267,7 @@ namespace DradaVia.VisualAssist
                 has_VA_extension = true;
             }
 
-            bool trackingMouse = false;
-            trackingMouse = __session.TrackMouse;
+            bool trackingMouse = __session.TrackMouse;
 
             // The word under the pointer is read only for mouse sessions, since only those are
             // checked against the returned text.
