@@ -146,8 +146,7 @@ namespace DradaVia.VisualAssist.Interop
 	// previous zoom.
 	if (VaManagedService.Get().Settings.IdeVersion >= 14)  // reset the options too
 	{
-	  var zoomKey = "TextView/ZoomLevel";
-	  textView.Options.GlobalOptions.SetOptionValue(zoomKey, 100.0);
+	  textView.Options.GlobalOptions.SetOptionValue(DefaultWpfViewOptions.ZoomLevelId, 100.0);
 	}
       }
     }
@@ -212,22 +211,22 @@ namespace DradaVia.VisualAssist.Interop
 	return;
       }
 
-      Point point3 = new Point(0.0, 0.0);
+      Point origin = new Point(0.0, 0.0);
       // PointToScreen throws for an element that is not connected to a presentation source, so an
       // unloaded view reports its origin as 0,0.
       if (textView.VisualElement.IsLoaded)
       {
 	try
 	{
-	  point3 = textView.VisualElement.PointToScreen(new Point(0.0, 0.0));
+	  origin = textView.VisualElement.PointToScreen(new Point(0.0, 0.0));
 	}
 	catch (Exception)
 	{
 	}
       }
 
-      top = (int)point3.Y;
-      left = (int)point3.X;
+      top = (int)origin.Y;
+      left = (int)origin.X;
 
       // now apply the effects of ZOOM
       double zoom = textView.ZoomLevel;
@@ -245,7 +244,7 @@ namespace DradaVia.VisualAssist.Interop
 	POINT[] point = new POINT[1]{ new POINT() };
 
 	// This is a bit bassackwards, but ok, call the view manager with the line and col
-	// it will return the POINT3 relative to the WPF hosted Window/Control
+	// it will return the POINT relative to the WPF hosted Window/Control
 
 	retVal = vsTextView.GetPointOfLineColumn(iLine, iCol, point);
 
@@ -254,17 +253,15 @@ namespace DradaVia.VisualAssist.Interop
 	    && textView.VisualElement != null
 	    && host.HostControl != null)
 	{
-	  Point point2 = host.HostControl.PointToScreen(new Point(0.0, 0.0));
-	  Point point3 = textView.VisualElement.PointToScreen(new Point(0.0, 0.0) );   // this is only right if the view zoom ratio = 100
+	  Point hostOrigin = host.HostControl.PointToScreen(new Point(0.0, 0.0));
+	  Point viewOrigin = textView.VisualElement.PointToScreen(new Point(0.0, 0.0) );   // this is only right if the view zoom ratio = 100
 
 	  // The point from the legacy view is relative to the host control; subtracting the offset of
 	  // the text view element within the host makes it relative to the text view.
-	  point[0].y -= (int)(point3.Y - point2.Y);
+	  point[0].y -= (int)(viewOrigin.Y - hostOrigin.Y);
 
-	  point[0].x -= (int)(point3.X - point2.X);
+	  point[0].x -= (int)(viewOrigin.X - hostOrigin.X);
 	}
-
-	var zoom = textView.ZoomLevel;
 
 	top = point[0].y;
 	left = point[0].x;
@@ -385,27 +382,27 @@ namespace DradaVia.VisualAssist.Interop
 	  ITextSnapshotLine firstLine = textView.TextSnapshot.GetLineFromLineNumber(first);
 	  ITextSnapshotLine lastLine = textView.TextSnapshot.GetLineFromLineNumber(last);
 
-	  ITextSnapshotLine first2 = textView.TextViewLines.FirstVisibleLine.Start.GetContainingLine();
-	  ITextSnapshotLine last2 = textView.TextViewLines.LastVisibleLine.Start.GetContainingLine();
+	  ITextSnapshotLine firstVisibleLine = textView.TextViewLines.FirstVisibleLine.Start.GetContainingLine();
+	  ITextSnapshotLine lastVisibleLine = textView.TextViewLines.LastVisibleLine.Start.GetContainingLine();
 
 	  // No scroll is done when the requested range already covers the whole visible range.
-	  if (firstLine.LineNumber <= first2.LineNumber && lastLine.LineNumber >= last2.LineNumber)
+	  if (firstLine.LineNumber <= firstVisibleLine.LineNumber && lastLine.LineNumber >= lastVisibleLine.LineNumber)
 	  {
 	    return 1; // no need to scroll
 	  }
 
 	  // determine the least amount of scrolling to display the span
-	  int hit_height_1 = lastLine.LineNumber - firstLine.LineNumber + 1;
-	  int hit_height_2 = last2.LineNumber - first2.LineNumber + 1;
+	  int hitHeight = lastLine.LineNumber - firstLine.LineNumber + 1;
+	  int visibleHeight = lastVisibleLine.LineNumber - firstVisibleLine.LineNumber + 1;
 
 	  // A range taller than the view, or one starting above the view, is pinned to the top edge;
 	  // otherwise one ending at or below the view bottom is pinned to the bottom edge.
-	  if (hit_height_1 > hit_height_2 || firstLine.LineNumber <= first2.LineNumber)  // firstLine may be partially hidden at the bottom of the screen (from below)
+	  if (hitHeight > visibleHeight || firstLine.LineNumber <= firstVisibleLine.LineNumber)  // firstLine may be partially hidden at the bottom of the screen (from below)
 	  {
 	    // display from the top
 	    textView.DisplayTextLineContainingBufferPosition(firstLine.Start, 0.0, ViewRelativePosition.Top);  // pass 0.0 for now because we don't want whitespace padding
 	  }
-	  else if (lastLine.LineNumber >= last2.LineNumber)  // lastLine may be partially hiddent at the top of the screen (from above)
+	  else if (lastLine.LineNumber >= lastVisibleLine.LineNumber)  // lastLine may be partially hiddent at the top of the screen (from above)
 	  {
 	    // display from the bottom
 	    textView.DisplayTextLineContainingBufferPosition(lastLine.Start, 0.0, ViewRelativePosition.Bottom);  // pass 0.0 for now because we don't want whitespace padding
@@ -428,7 +425,6 @@ namespace DradaVia.VisualAssist.Interop
       {
 	if (textView != null && !textView.InLayout)
 	{
-	  Func<int, Func<bool>, bool> func = new Func<int, Func<bool>, bool>(this.WaitUntil);
 	  if (first >= textView.TextSnapshot.LineCount)
 	  {
 	    first = textView.TextSnapshot.LineCount - 1;  // Bound the line number to be set
@@ -485,7 +481,7 @@ namespace DradaVia.VisualAssist.Interop
 
 		// The zoom change is applied by asynchronous layout, so this waits up to 200 ms for the
 		// viewport height to change.
-		func(200, delegate  // if we zoom we have to wait for the layout to complete
+		WaitUntil(200, delegate  // if we zoom we have to wait for the layout to complete
 		{
 		  return !(viewPortHitHeight == textView.ViewportHeight);
 		});
@@ -500,7 +496,7 @@ namespace DradaVia.VisualAssist.Interop
 		  // Zooming keeps the viewport top position, so the first requested line is moved back to
 		  // the top.
 		  DisplayLineOnTop(first, 0.0);  // Display the line we are looking for at the very top without any wasted space
-		  func(200, delegate
+		  WaitUntil(200, delegate
 		  {
 		    return !(vp_top_line == textView.TextSnapshot.GetLineNumberFromPosition(textView.TextViewLines.FirstVisibleLine.Start.Position));
 		  });   // after resizing we have to wait for the layout to complete
@@ -673,9 +669,7 @@ namespace DradaVia.VisualAssist.Interop
 	return 0;
       }
 
-      int foundSessions = (VaQuickInfoProvider.gQuickInfoBroker.GetSessions(textView).Count);
-
-      return foundSessions;
+      return VaQuickInfoProvider.gQuickInfoBroker.GetSessions(textView).Count;
     }
 
     public int HasBlockOrMultiSelection()
