@@ -68,14 +68,9 @@ namespace DradaVia.VisualAssist.Classification
             // and 10 give characters 4 to 9.
             if (vam.ColourBuildOutputLine(lineSpan.GetText(), ref startColumn, ref endColumn, ref coloured))
             {
-                IClassificationType desiredType = null;
-
                 if (coloured)
                 {
-                    if (null == desiredType)
-                        desiredType = GetColorizingColorTag();
-
-                    classifications.Add(new ClassificationSpan(new SnapshotSpan(lineSpan.Start + startColumn, lineSpan.Start + endColumn), desiredType));
+                    classifications.Add(new ClassificationSpan(new SnapshotSpan(lineSpan.Start + startColumn, lineSpan.Start + endColumn), GetColorizingColorTag()));
                 }
             }
 
@@ -106,7 +101,7 @@ namespace DradaVia.VisualAssist.Classification
                 try
                 {
                     IVsFontAndColorStorage fontAndColor = (IVsFontAndColorStorage)Package.GetGlobalService(typeof(SVsFontAndColorStorage));
-                    Guid guid = new Guid("9973EFDF-317D-431c-8BC1-5E88CBFD4F7F");    //  CATID::TextEditor
+                    Guid guid = DefGuidList.guidOutputWindowFontCategory;
                     fontAndColor.OpenCategory(ref guid, (uint)(__FCSTORAGEFLAGS.FCSF_READONLY | __FCSTORAGEFLAGS.FCSF_LOADDEFAULTS | __FCSTORAGEFLAGS.FCSF_NOAUTOCOLORS));
 
                     ColorableItemInfo[] item = new ColorableItemInfo[1];

@@ -315,7 +315,7 @@ namespace DradaVia.VisualAssist.Classification
         [Export(typeof(ClassificationTypeDefinition))]
         [Name("vax_type_macro_tt_11l")]
         //// This classification is used for macro definitions.
-        internal static ClassificationTypeDefinition MacroEnumTooltip11LType;
+        internal static ClassificationTypeDefinition MacroTooltip11LType;
 
         /// <summary>
         /// Method entry of the "_11l" set.

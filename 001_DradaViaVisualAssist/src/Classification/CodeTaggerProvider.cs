@@ -25,8 +25,7 @@ namespace DradaVia.VisualAssist.Classification
         [Import]
         internal IClassificationTypeRegistryService ClassificationRegistry;
 
-        [ 
-            Import]
+        [Import]
         internal IBufferTagAggregatorFactoryService AggregatorFactory;
 
         [Import]
@@ -97,11 +96,9 @@ namespace DradaVia.VisualAssist.Classification
 
             if (ourTagger != null)
             {
-                SyntaxColorTagger tagger = ourTagger;
-                int useCount = tagger.GetRefCount();
                 // Each returned tagger, new or reused, adds one reference, so every consumer is
                 // counted even when the cast to ITagger<T> yields null.
-                tagger.SetRefCount(useCount + 1);
+                ourTagger.SetRefCount(ourTagger.GetRefCount() + 1);
             }
 
             return ourTagger as ITagger<T>;

@@ -269,12 +269,10 @@ namespace DradaVia.VisualAssist.Classification
                 foreach (ITextChange change in e.Changes)
                 {
                     Span changedRegion = change.OldSpan;
-                    // This local hides the field of the same name and holds the snapshot from
-                    // before the change.
-                    var _findNextWhat = e.Before;
+                    ITextSnapshot before = e.Before;
                     RemoveTagSpans(t =>
                     {
-                        SnapshotSpan tagSpan = t.Span.GetSpan(_findNextWhat);
+                        SnapshotSpan tagSpan = t.Span.GetSpan(before);
                         // A tag is removed when the edit overlaps it, including an edit that
                         // starts before the tag and reaches into it.
                         return changedRegion.Start < tagSpan.End.Position

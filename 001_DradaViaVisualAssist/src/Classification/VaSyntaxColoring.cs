@@ -189,9 +189,9 @@ namespace DradaVia.VisualAssist.Classification
 			GetGlobalService(typeof(Microsoft.VisualStudio.Shell.Interop.SVsFontAndColorStorage));
 				if (fontColorStorage != null)
 				{
-					Guid FontCategoryGUID = new Guid("A27B4E24-A735-4D1D-B8E7-9716E1E3D8E0");
+					Guid FontCategoryGUID = DefGuidList.guidTextEditorFontCategory;
 					// https://docs.microsoft.com/en-us/dotnet/api/microsoft.visualstudio.shell.interop.ivsfontandcolorstorage.opencategory
-					if (0 == fontColorStorage.OpenCategory(ref FontCategoryGUID, (uint)0x00000003))
+					if (0 == fontColorStorage.OpenCategory(ref FontCategoryGUID, (uint)(Microsoft.VisualStudio.Shell.Interop.__FCSTORAGEFLAGS.FCSF_READONLY | Microsoft.VisualStudio.Shell.Interop.__FCSTORAGEFLAGS.FCSF_LOADDEFAULTS)))
 					{
 						Microsoft.VisualStudio.Shell.Interop.LOGFONTW[] logfont = null;
 						Microsoft.VisualStudio.Shell.Interop.FontInfo[] fontInfo = new Microsoft.VisualStudio.Shell.Interop.FontInfo[1];
