@@ -55,18 +55,18 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
                 }
 
                 // create a task object that can ask for the information to be filled in
-                Task<WorkspaceSource> task2 = workspace.GetWorkspaceProjectsAsync(requestId, workspacePath, includeSourceFiles);  // start the task
+                Task<WorkspaceSource> projectsTask = workspace.GetWorkspaceProjectsAsync(requestId, workspacePath, includeSourceFiles);  // start the task
 
                 // Hold on to the task information so the initializer can know about this async task too when
                 // it initializes and inserts according to its reply with the proper data.
                 lock (syncRoot)
                 {
-                    workspaceTask = task2;
+                    workspaceTask = projectsTask;
                 }
 
                 // When the task is ready, add the finishing touches
                 // to the insertion.
-                task2.ContinueWith(task =>
+                projectsTask.ContinueWith(task =>
                 {
                     // Package the information for the insertion complete
                     string str = "";
@@ -172,13 +172,13 @@ namespace DradaVia.VisualAssist.SolutionWorkspace
                 {
                     // The first type in the assembly that directly lists ISolutionWorkspace among
                     // its interfaces is cached as the type to instantiate.
-                    foreach (Type t in workspaceAssembly.GetTypes())
+                    foreach (Type type in workspaceAssembly.GetTypes())
                     {
-                        foreach (Type t2 in t.GetInterfaces() )
+                        foreach (Type interfaceType in type.GetInterfaces() )
                         {
-                            if (t2 == typeof(ISolutionWorkspace))
+                            if (interfaceType == typeof(ISolutionWorkspace))
                             {
-                                workspaceType = t;
+                                workspaceType = type;
                                 return true;
                             }
                         }
