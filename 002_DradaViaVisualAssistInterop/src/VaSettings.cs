@@ -162,7 +162,6 @@ namespace DradaVia.VisualAssist.Interop
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                uint err = 0;
                 return GetBoolSetting("MiniHelpEnabled", false);
             }
         }
@@ -172,7 +171,6 @@ namespace DradaVia.VisualAssist.Interop
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                uint err = 0;
                 return GetBoolSetting("MiniHelpAtTop", false);
             }
         }
@@ -181,7 +179,6 @@ namespace DradaVia.VisualAssist.Interop
         {
             get
             {
-                uint err = 0;
                 // Read on every access with 1 as the fallback. In an unchecked context, a stored
                 // value above int.MaxValue becomes negative after the cast.
                 return (int)GetDwordSetting("MiniHelpHeight", 1u);
@@ -349,7 +346,6 @@ namespace DradaVia.VisualAssist.Interop
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                uint err = 0;
                 return GetBoolSetting("CurrentLineMarker", false);
             }
         }
@@ -375,7 +371,6 @@ namespace DradaVia.VisualAssist.Interop
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                uint err = 0;
                 return GetBoolSetting("ColumnIndicator", false);
             }
         }
@@ -384,7 +379,6 @@ namespace DradaVia.VisualAssist.Interop
         {
             get
             {
-                uint err = 0;
                 // Read on every access with 0 passed as the fallback, and cast to int the same way
                 // as MiniHelpHeight.
                 return (int)GetDwordSetting("ColumnIndicatorColumn", 0u);
@@ -539,7 +533,6 @@ namespace DradaVia.VisualAssist.Interop
         /// </summary>
         public void FireColorsChanged()
         {
-            uint err = 0;
             UpdateColorsCache();
         }
 
