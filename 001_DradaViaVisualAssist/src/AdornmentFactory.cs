@@ -303,7 +303,7 @@ namespace DradaVia.VisualAssist
         }
 
         /// <returns>true if running in Visual Studio 2017 or later, else false.</returns>
-        internal static bool IsVisualStudio2017OrLater { get { try { return NativeMethods.VisualStudioVersion().Major >= 15; } catch { } return false; } }
+        internal static bool IsVisualStudio2017OrLater { get { try { return VaEditorUtils.GetVsVersion().Major >= 15; } catch { } return false; } }
 
         #endregion
 

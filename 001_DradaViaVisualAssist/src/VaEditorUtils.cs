@@ -4,17 +4,6 @@ using DradaVia.VisualAssist.Interop;
 
 namespace DradaVia.VisualAssist
 {
-    internal static class NativeMethods
-    {
-        /// <summary>
-        /// The version of the IDE the plug-in runs in.
-        /// </summary>
-        internal static Version VisualStudioVersion()
-        {
-            return VaEditorUtils.GetVsVersion();
-        }
-    }
-
     internal static class VaEditorUtils
     {
         /// <summary>

@@ -269,10 +269,9 @@ namespace DradaVia.VisualAssist.Classification
                 foreach (ITextChange change in e.Changes)
                 {
                     Span changedRegion = change.OldSpan;
-                    ITextSnapshot before = e.Before;
                     RemoveTagSpans(t =>
                     {
-                        SnapshotSpan tagSpan = t.Span.GetSpan(before);
+                        SnapshotSpan tagSpan = t.Span.GetSpan(e.Before);
                         // A tag is removed when the edit overlaps it, including an edit that
                         // starts before the tag and reaches into it.
                         return changedRegion.Start < tagSpan.End.Position
